@@ -91,7 +91,7 @@ namespace MultiTargetManagerConsole.Tests
         }
 
         [Fact]
-        public void Registers20UnderItsOwnNameWhatever35Is()
+        public void RegistersOnly20UnderThe20RuntimeFor20()
         {
             Main("2.0");
             Assert.Equal(suite + @"Assemblies\2.0", Entry("v2.0.50727", "2.0"));
