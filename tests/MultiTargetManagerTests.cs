@@ -134,7 +134,7 @@ namespace MultiTargetManagerConsole.Tests
         [Fact]
         public void CreatesThePhoneEntryFor40()
         {
-            Call("CreateSilverlightforPhoneKey(\\\"4.0\\\")");
+            Call("CreateSilverlightforPhoneKey(\"4.0\")");
             Assert.Equal(suite + @"\assemblies\4.0", Value(Phone + "Syncfusion Controls 4.0"));
         }
 
@@ -142,7 +142,7 @@ namespace MultiTargetManagerConsole.Tests
         public void CreatesNoPhoneEntryForAnotherVersion()
         {
             string before = Snapshot();
-            Call("CreateSilverlightforPhoneKey(\\\"3.5\\\")");
+            Call("CreateSilverlightforPhoneKey(\"3.5\")");
             Assert.Equal(before, Snapshot());
         }
 
@@ -163,7 +163,7 @@ namespace MultiTargetManagerConsole.Tests
             File.Copy(Shipped("toolbox-installer.sh"), Path.Combine(tool, installer));
             Directory.CreateDirectory(Path.Combine(root, "ToolBoxInstallers"));
             File.Copy(Shipped("toolbox-installer.sh"), Path.Combine(tool, installer.Replace('\\', '/')));
-            Call("ToolboxConfiguration(\\\"/install /vs 11.0\\\")");
+            Call("ToolboxConfiguration(\"/install /vs 11.0\")");
 
             // The tool does not wait for the installer.
             string recorded = Path.Combine(tool, "toolbox-installer.args");
@@ -176,7 +176,7 @@ namespace MultiTargetManagerConsole.Tests
         [Fact]
         public void LogsAToolboxInstallerThatCannotStart()
         {
-            Call("ToolboxConfiguration(\\\"/install\\\")");
+            Call("ToolboxConfiguration(\"/install\")");
             Assert.Contains(@"..\ToolBoxInstallers\SyncfusionToolboxInstaller.exe", File.ReadAllText(log));
         }
 
@@ -203,11 +203,10 @@ namespace MultiTargetManagerConsole.Tests
             Run("mono", "MultiTargetManager.exe " + arguments);
         }
 
-        // Makes one public call of MultiTargetManager through Mono's csharp; quotes in the call
-        // come escaped for the command line.
+        // Makes one public call of MultiTargetManager through Mono's csharp.
         private void Call(string call)
         {
-            Run("csharp", "-r:MultiTargetManager.exe -e \"new MultiTargetManagerConsole.MultiTargetManager()." + call + ";\"");
+            Run("csharp", "-r:MultiTargetManager.exe -e \"new MultiTargetManagerConsole.MultiTargetManager()." + call.Replace("\"", "\\\"") + ";\"");
         }
 
         // The folder of a registry key of the stand-in machine, where Mono keeps it.
