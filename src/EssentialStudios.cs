@@ -24,7 +24,9 @@ namespace MultiTargetManagerConsole
                     // The key's default value is the install folder; callers append
                     // "Assemblies\..." directly, so it is expected to end with a separator.
                     _path = permanantversion.GetValue("") as string;
+                    permanantversion.Close();
                 }
+                installedVersions.Close();
             }
 
             // When either key is missing, the result is whatever an earlier call left in the

@@ -69,6 +69,9 @@ namespace MultiTargetManagerConsole
                     Registry.LocalMachine.OpenSubKey(keyPath,
                                                                 RegistryKeyPermissionCheck.ReadWriteSubTree,
                                                                 RegistryRights.FullControl);
+                // The helpers below reuse the field, so the .NETFramework key is kept here to be
+                // closed at the end.
+                RegistryKey frameworks = key;
 
                 // The loop walks the subkeys of the .NETFramework key, so a machine without that
                 // key gets no entries and no error.
@@ -117,6 +120,8 @@ namespace MultiTargetManagerConsole
                         }
                     }
                 }
+                if (frameworks != null)
+                    frameworks.Close();
             }
             catch (Exception e)
             {
@@ -140,9 +145,10 @@ namespace MultiTargetManagerConsole
                                                                                 RegistryKeyPermissionCheck.ReadWriteSubTree,
                                                                                 RegistryRights.FullControl);
                 // If the AssemblyFoldersEx key does not exist, the open returns null and this line
-                // throws; the catch logs it and no entry is written.
-                key = key.CreateSubKey("Syncfusion Essential Studio " + framework);
-                key.SetValue("", es.StudioPath() + @"Assemblies\" + framework, RegistryValueKind.String);
+                // throws; the catch logs it and no entry is written. Both keys are closed when done.
+                using (RegistryKey parent = key)
+                using (key = key.CreateSubKey("Syncfusion Essential Studio " + framework))
+                    key.SetValue("", es.StudioPath() + @"Assemblies\" + framework, RegistryValueKind.String);
             }
             catch (Exception e)
             {
@@ -164,16 +170,24 @@ namespace MultiTargetManagerConsole
                 key =
                    Registry.LocalMachine.OpenSubKey(tempPath,RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.FullControl);
 
-                // A missing parent key is skipped here, and any other failure is ignored without
-                // logging.
-                if (key != null)
-                    key = key.CreateSubKey("Syncfusion Essential Studio " + framework + " " + MVC);
+                // A missing parent key is skipped here, and any other failure is logged. Both keys
+                // are closed when done.
+                using (RegistryKey parent = key)
+                {
+                    if (key != null)
+                        key = key.CreateSubKey("Syncfusion Essential Studio " + framework + " " + MVC);
 
-                if (key != null)
-                    key.SetValue("", es.StudioPath() + @"Assemblies\" + framework + @"\" + MVC, RegistryValueKind.String);
+                    using (key)
+                        if (key != null)
+                            key.SetValue("", es.StudioPath() + @"Assemblies\" + framework + @"\" + MVC, RegistryValueKind.String);
+                }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                if (File.Exists("MultiTargetManager.log"))
+                    File.AppendAllText("MultiTargetManager.log", "\r\n\r\nDate Time : " + DateTime.Now + "\r\n\r\nError Details : " + e.Message + "\r\n\r\n" + new string('*', 65));
+                else
+                    File.WriteAllText("MultiTargetManager.log", "Date Time : " + DateTime.Now + "\r\n\r\nError Details : " + e.Message + "\r\n\r\n" + new string('*', 65));
             }
         }
 
@@ -197,7 +211,7 @@ namespace MultiTargetManagerConsole
                     {
                         frameWorkKey = frameWorkKey.CreateSubKey("Syncfusion Controls " + frameworkVersion);
                         if (frameWorkKey != null)
-                            frameWorkKey.SetValue("", es.StudioPath() + @"\assemblies\" + frameworkVersion, RegistryValueKind.String);
+                            frameWorkKey.SetValue("", es.StudioPath() + @"assemblies\" + frameworkVersion, RegistryValueKind.String);
                     }
                 }
 
@@ -269,8 +283,10 @@ namespace MultiTargetManagerConsole
                     {
                         tempPath = keyPath + "\\" + fv + "\\AssemblyFoldersEx";
 
-                        // The loop variable is reused for each child key, so the parent key opened
-                        // earlier is no longer referenced after the first pass.
+                        // The variable is reused for each child key, so the key it holds, the parent
+                        // on the first pass and the previous child after that, is closed first.
+                        if (frameWorkKey != null)
+                            frameWorkKey.Close();
                         frameWorkKey = Registry.LocalMachine.OpenSubKey(tempPath, RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.FullControl);
 
                         if (frameWorkKey != null && frameWorkKey.GetSubKeyNames().Length > 0)
@@ -288,6 +304,9 @@ namespace MultiTargetManagerConsole
                         }
                     }
                 }
+                // The last key opened, the parent when the loop did not run.
+                if (frameWorkKey != null)
+                    frameWorkKey.Close();
             }
             catch (Exception e)
             {
