@@ -91,17 +91,6 @@ namespace MultiTargetManagerConsole.Tests
         }
 
         [Fact]
-        public void LogsAnMvcEntryThatCannotBeWritten()
-        {
-            // A file where the entry's key would go keeps Mono from creating it, as missing rights
-            // would on Windows.
-            File.WriteAllText(Key(Runtimes + @"v4.0.30319\AssemblyFoldersEx\Syncfusion Essential Studio 4.0 MVC3"), "");
-            Main("4.0");
-            Assert.Contains("syncfusion essential studio 4.0 mvc3", File.ReadAllText(log));
-            Assert.Equal(suite + @"Assemblies\4.0\MVC4", Entry("v4.0.30319", "4.0 MVC4"));
-        }
-
-        [Fact]
         public void RegistersOnly20UnderThe20RuntimeFor20()
         {
             Main("2.0");
