@@ -18,13 +18,13 @@ namespace MultiTargetManagerConsole
             RegistryKey installedVersions = Registry.LocalMachine.OpenSubKey(StudioLocation);
             if (installedVersions != null)
             {
-                RegistryKey permanantversion = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Syncfusion\Essential Suite\InstalledVersions\" + CurrentVersions);
-                if (permanantversion != null)
+                RegistryKey installedVersion = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Syncfusion\Essential Suite\InstalledVersions\" + CurrentVersions);
+                if (installedVersion != null)
                 {
                     // The key's default value is the install folder; callers append
                     // "Assemblies\..." directly, so it is expected to end with a separator.
-                    _path = permanantversion.GetValue("") as string;
-                    permanantversion.Close();
+                    _path = installedVersion.GetValue("") as string;
+                    installedVersion.Close();
                 }
                 installedVersions.Close();
             }

@@ -240,8 +240,8 @@ namespace MultiTargetManagerConsole
                 {
                     foreach (string s in frameWorkKey.GetSubKeyNames())
                     {
-                        string tempPath1 = keyPath + "\\" + s + "\\AssemblyFoldersEx";
-                        frameWorkKey = Registry.LocalMachine.OpenSubKey(tempPath1, RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.FullControl);
+                        string tempPath = keyPath + "\\" + s + "\\AssemblyFoldersEx";
+                        frameWorkKey = Registry.LocalMachine.OpenSubKey(tempPath, RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.FullControl);
                         if (frameWorkKey != null && frameWorkKey.GetSubKeyNames().Length > 0)
                         {
                             foreach (string ToDelete in frameWorkKey.GetSubKeyNames())
