@@ -18,7 +18,7 @@ namespace MultiTargetManagerConsole
             RegistryKey installedVersions = Registry.LocalMachine.OpenSubKey(StudioLocation);
             if (installedVersions != null)
             {
-                RegistryKey installedVersion = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Syncfusion\Essential Suite\InstalledVersions\" + CurrentVersions);
+                RegistryKey installedVersion = Registry.LocalMachine.OpenSubKey(StudioLocation + @"\" + CurrentVersions);
                 if (installedVersion != null)
                 {
                     // The key's default value is the install folder; callers append
